@@ -1,8 +1,6 @@
-using RendaDex.Media.Constant;
 using RendaDex.Media.Model.DB;
 using RendaDex.Media.NetWork;
 using RendaDex.Media.Serialization;
-using RendaDex.Media.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,7 +134,7 @@ namespace TelreBex
                     return att.Value;
                 }
             }
-            throw new RendaDex.Media.Constant.ExSys("未发现设备属性.{0}", name);
+            throw new Queue.Helper.ExSys("未发现设备属性.{0}", name);
         }
         #endregion
 
@@ -177,7 +175,7 @@ namespace TelreBex
             }
             catch (Exception ex)
             {
-                RendaDex.Media.Constant.NTrace.LogError(ex);
+                Queue.Helper.NTrace.LogError(ex);
                 return string.Empty;
             }
         }

@@ -1,4 +1,4 @@
-using RendaDex.Media.Constant;
+using Queue.Helper;
 using RendaDex.Media.Localization;
 using System;
 using System.Collections.Generic;

@@ -33,7 +33,7 @@ namespace TelreBex
 
         #region "成员"
         private static object _obj = new object();
-        private static Queue playerList = new Queue();
+        private static System.Collections.Queue playerList = new System.Collections.Queue();
         private static Thread playerThread = null;
 
         /// <summary>

@@ -9,7 +9,6 @@ using Queue.Engine.API;
 using Queue.Helper;
 using RendaDex.Media.Model;
 using RendaDex.Media.Model.API;
-using RendaDex.Media.Constant;
 using RendaDex.Media.Localization;
 using System.Text;
 using RendaDex.Media.Serialization;
