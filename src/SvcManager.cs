@@ -448,6 +448,7 @@ namespace TelreBex
                 }
             });
 
+            model.Success = true;
             model.ResponseTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
         }
@@ -483,6 +484,7 @@ namespace TelreBex
                             //通知
                             break;
                     }
+                    UDPManager.SendMsgToEvaluating(GarteTix.TryGetIP(queueApi.DeviceId), 6107, msg);
                 }
                 catch (Exception ex)
                 {
@@ -494,6 +496,7 @@ namespace TelreBex
                 }
             });
 
+            model.Success = true;
             model.ResponseTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
         }
@@ -2588,7 +2591,7 @@ namespace TelreBex
                         DBManager.DB_UpdateForFinish(process.RecordHis, process.Win);
                         string delMsg = NYCommon.GetMsg_Del(process.RecordHis.CustomName, win.WinNumber.ToString(), process.RecordHis.Queue,
                             getAlias(win.WinNumber, win.WinName));
-                        SendToLedWindow(process.LedAddress, ScreenType_Work, process.RecordHis.Queue, win.WinNumber, process.RecordHis.CustomName);
+                        SendToLedWindow(process.LedAddress, ScreenType_Work, process.RecordHis.Queue, win.WinNumber, win.WinName, process.RecordHis.CustomName);
                         SendToYangBangLedWindow(process.YangBangLedIp, ScreenType_Work, process.RecordHis.Queue, win.WinNumber, win.WinName, process.RecordHis.CustomName);
                         SendToLcdWindow(process.LcdPlayerId, delMsg);
                         SendToThroughScreen(delMsg);

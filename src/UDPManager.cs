@@ -195,7 +195,7 @@ namespace TelreBex
         public static void SendMsg(object args)
         {
              // args must be an object[]. One element goes to the broadcast send, two go to (IP,
-             // msg) on the default port, and lengths other than 1 to 3 throw ExSys.
+             // msg) on the default port, three to (IP, port, msg), and other lengths throw ExSys.
              object[] obj = (object[])args;
              if (obj.Length == 1)
              {
@@ -207,7 +207,7 @@ namespace TelreBex
              }
              else if (obj.Length == 3)
              {
-                 return;
+                 SendMsg((string)obj[0], int.Parse((string)obj[1]), (string)obj[2]);
              }
              else
              {
