@@ -139,10 +139,10 @@ namespace TelreBex.Tests
     {
         private readonly UdpClient client;
 
-        public UdpInbox(int port, int timeout = 5000)
+        public UdpInbox(int port)
         {
             client = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            client.Client.ReceiveTimeout = timeout;
+            client.Client.ReceiveTimeout = 5000;
         }
 
         /// <summary>
