@@ -158,7 +158,7 @@ namespace Queue.Engine.API
 
         public void Insertqueuerecordhis(queuerecordhis h)
         {
-            Write("insert queuerecordhis " + h.Queue, s => s.queuerecordhis.Add(Clone(h)));
+            Write("insert queuerecordhis " + h.Queue, s => s.queuerecordhis.Add(Copy<queuerecordhis>(h)));
         }
 
         public void SavequeuerecordhisByID(queuerecordhis h)
@@ -169,7 +169,7 @@ namespace Queue.Engine.API
 
         public void Insertqueuetransferrecord(queuetransferrecord t)
         {
-            Write(string.Format("insert queuetransferrecord {0} type={1}", t.C1, t.RecordType), s => s.queuetransferrecord.Add(Clone(t)));
+            Write(string.Format("insert queuetransferrecord {0} type={1}", t.C1, t.RecordType), s => s.queuetransferrecord.Add(Copy<queuetransferrecord>(t)));
         }
 
         public void UpdatequeueuserByUserID(queueuser u)
@@ -188,7 +188,7 @@ namespace Queue.Engine.API
                 queuerecordhis h = Store.queuerecordhis.LastOrDefault(x => x.ID == recordHisID);
                 queuewin win = Store.queuewin.FirstOrDefault(w => toType == 1 ? w.WinNumber == toValue : toType == 2 && w.WinName == toValue);
                 if (h == null || win == null) return false;
-                queuerecord r = JsonConvert.DeserializeObject<queuerecord>(JsonConvert.SerializeObject(h));
+                queuerecord r = Copy<queuerecord>(h);
                 r.ID = IDHelper.NewID().ToString();
                 r.IsCall = 0;
                 r.N1 = 0;
@@ -225,7 +225,7 @@ namespace Queue.Engine.API
         {
             lock (lck)
             {
-                return query(Store).Select(Clone).ToList();
+                return query(Store).Select(x => Copy<T>(x)).ToList();
             }
         }
 
@@ -241,8 +241,8 @@ namespace Queue.Engine.API
         private static void Replace<T>(List<T> table, T obj, Predicate<T> match, bool insert)
         {
             int i = table.FindIndex(match);
-            if (i >= 0) table[i] = Clone(obj);
-            else if (insert) table.Add(Clone(obj));
+            if (i >= 0) table[i] = Copy<T>(obj);
+            else if (insert) table.Add(Copy<T>(obj));
         }
 
         /// <summary>
@@ -268,7 +268,10 @@ namespace Queue.Engine.API
             return new SearchModel<T> { Objs = rows.ToList(), Total = all.Count };
         }
 
-        private static T Clone<T>(T obj)
+        /// <summary>
+        /// A new T holding the same-named properties of the object.
+        /// </summary>
+        private static T Copy<T>(object obj)
         {
             return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(obj));
         }

@@ -231,12 +231,7 @@ namespace nyCallPad
                     if (read < data.Length) Array.Resize(ref data, read);
                 }
             }
-            catch (IOException ex)
-            {
-                Print("[callpad] cannot read " + inputPath + ": " + ex.Message);
-                return;
-            }
-            catch (UnauthorizedAccessException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 Print("[callpad] cannot read " + inputPath + ": " + ex.Message);
                 return;
