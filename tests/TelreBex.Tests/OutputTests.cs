@@ -8,6 +8,7 @@ namespace TelreBex.Tests
     using System.Reflection;
     using System.Text;
     using Newtonsoft.Json;
+    using Queue.Helper;
     using TelreBex.Services;
     using Xunit;
 
@@ -26,15 +27,16 @@ namespace TelreBex.Tests
         }
 
         /// <summary>
-        /// The clip paths of the announcements waiting in PlayMusic's queue (file names only),
-        /// emptying it.
+        /// The clip paths of the announcements waiting in PlayMusic's queue (relative to the Music
+        /// folder), emptying it.
         /// </summary>
         private static List<string> TakeAnnouncements()
         {
+            string music = Path.Combine(FileHelper.AssemblyFolder, "Music") + Path.DirectorySeparatorChar;
             Queue queue = (Queue)typeof(PlayMusic).GetField("playerList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             lock (queue.SyncRoot)
             {
-                List<string> clips = queue.ToArray().Cast<List<VoiceModel>>().SelectMany(v => v).Select(v => Path.GetFileName(v.Path)).ToList();
+                List<string> clips = queue.ToArray().Cast<List<VoiceModel>>().SelectMany(v => v).Select(v => v.Path.Substring(music.Length)).ToList();
                 queue.Clear();
                 return clips;
             }
@@ -67,7 +69,7 @@ namespace TelreBex.Tests
                 Assert.True(evaluator.Expect("work"));
                 Assert.True(lcdEvaluator.Expect("work"));
             }
-            string[] clips = { "ding1.wav", "请.wav", "B.wav", "0.wav", "0.wav", "2.wav", "号到.wav", "3.wav", "号窗口.wav" };
+            string[] clips = { "ding/ding1.wav", "Chinese/请.wav", "Chinese/B.wav", "Chinese/0.wav", "Chinese/0.wav", "Chinese/2.wav", "Chinese/号到.wav", "Chinese/3.wav", "Chinese/号窗口.wav" };
             List<string> heard = new List<string>();
             Assert.True(Fixture.Until(() =>
             {
@@ -159,7 +161,12 @@ namespace TelreBex.Tests
         {
             TakeAnnouncements();
             PlayMusic.Play(true, "A12", "3", "3", 100, EDingType.Ding2);
-            Assert.Equal(new[] { "ding2.wav", "请.wav", "A.wav", "1.wav", "2.wav", "号到.wav", "3.wav" }, TakeAnnouncements());
+            List<string> chinese = TakeAnnouncements();
+            Assert.Equal(new[] { "ding/ding2.wav", "Chinese/请.wav", "English/A.wav", "Chinese/1.wav", "Chinese/2.wav", "Chinese/号到.wav", "Chinese/3.wav" }, chinese);
+            PlayMusic.Play(true, "A12", "3", "3", 100, EDingType.Ding2, 2);
+            List<string> cantonese = TakeAnnouncements();
+            Assert.Equal(new[] { "ding/ding2.wav", "Yue/请.wav", "English/A.wav", "Yue/yue1.wav", "Yue/yue2.wav", "Yue/号到.wav", "Yue/yue3.wav" }, cantonese);
+            Assert.All(chinese.Concat(cantonese), clip => Assert.True(File.Exists(Path.Combine(FileHelper.AssemblyFolder, "Music", clip)), clip));
         }
 
         [Fact]
