@@ -8,8 +8,6 @@ namespace TelreBex.Tests
     using System.Net.Sockets;
     using System.Text;
     using System.Threading;
-    using System.Web;
-    using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Queue.Engine.API;
     using Queue.Helper;
@@ -101,34 +99,27 @@ namespace TelreBex.Tests
         private static Thread platform;
 
         /// <summary>
-        /// Answers GarteTix's PlayerService calls on App.WebUrl from the stand-in's players.json.
+        /// Runs the platform stand-in (stubs/Platform) on App.WebUrl with its players.json, and
+        /// waits until it listens.
         /// </summary>
         public static void StartPlatform()
         {
             if (platform != null) return;
-            JArray players = JArray.Parse(File.ReadAllText(Path.Combine(FileHelper.AssemblyFolder, "players.json")));
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add(App.WebUrl);
-            listener.Start();
-            platform = new Thread(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    JToken answer = players;
-                    if (form["method"] == "FindByDeviceId")
-                    {
-                        string id = JArray.Parse(form["arguments"])[0].ToString();
-                        answer = players.FirstOrDefault(p => (string)p["DeviceId"] == id) ?? JValue.CreateNull();
-                    }
-                    byte[] bytes = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-            });
+            string[] args = { App.WebUrl, Path.Combine(FileHelper.AssemblyFolder, "players.json") };
+            platform = new Thread(() => Platform.Program.Main(args));
             platform.IsBackground = true;
             platform.Start();
+            Until(() =>
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", new Uri(App.WebUrl).Port)) return true;
+                }
+                catch (SocketException)
+                {
+                    return false;
+                }
+            });
         }
     }
 

@@ -14,6 +14,7 @@ namespace TelreBex.Tests
 
         public HardwarePadTests()
         {
+            Fixture.StartPlatform();
             Fixture.Reset();
             File.Delete(input);
             SvcManager.Dowork_PhysicalCall();
@@ -31,9 +32,12 @@ namespace TelreBex.Tests
         [Fact]
         public void Scan_ClearsHistoryOnceAndSendsTheWaitingCount()
         {
-            Assert.True(CallerHelper.ClearCall_FindClear(1));
+            CallerHelper.ClearCall_IfExistsAdd(1, false);
+            Assert.Contains("[callpad] clearHistory 1", Fixture.Capture(SvcManager.Dowork_PhysicalCall));
             Press("1|T");
-            Assert.Contains("[callpad] scan 1 wait=2", Fixture.Capture(SvcManager.Dowork_PhysicalCall));
+            string next = Fixture.Capture(SvcManager.Dowork_PhysicalCall);
+            Assert.DoesNotContain("clearHistory 1", next);
+            Assert.Contains("[callpad] scan 1 wait=2", next);
         }
 
         [Fact]
@@ -61,6 +65,7 @@ namespace TelreBex.Tests
         {
             Press("1|T");
             Press("1|F,V001");
+            Assert.Equal(NYCommon.CallState.Wait, PhysicalProcHelper.Find(1).State);
             Press("1|S,V001");
             Assert.Equal(1, Fixture.His("V001").IsProcessed);
             Assert.Contains("[callpad] apprise start 1", Press("1|L"));
@@ -75,7 +80,13 @@ namespace TelreBex.Tests
             Assert.Contains("[callpad] setNumber 2 B002", Press("2|T"));
             Assert.Contains("[callpad] reponse 2 P", Press("2|P,B002"));
             Assert.Equal(2, Fixture.His("B002").N1);
-            Press("2|E");
+            using (UdpInbox lcd = new UdpInbox(App.UdpPort))
+            using (UdpInbox evaluator = new UdpInbox(6106))
+            {
+                Press("2|E");
+                Assert.True(lcd.Expect("E,,2,二号窗口"));
+                Assert.True(evaluator.Expect("pause"));
+            }
             string output = Press("2|N");
             Assert.Contains("[callpad] lcd 2 " + LocalizationManager.Get("Unlogged"), output);
             Assert.Contains("[callpad] apprise sendStar 2 0", output);

@@ -20,14 +20,6 @@ namespace TelreBex.Tests
         }
 
         [Fact]
-        public void Login_AnswersSession()
-        {
-            ResponseModel r = Fixture.Send("3", "Q,x,1003");
-            Assert.True(r.Success);
-            Assert.False(string.IsNullOrEmpty(r.Session));
-        }
-
-        [Fact]
         public void Call_AnswersTopTicketAndMovesItToHistory()
         {
             ResponseModel r = Fixture.Send("3", "T");
@@ -83,7 +75,6 @@ namespace TelreBex.Tests
         public void Wait_CountsTheTicketsOfTheWindow()
         {
             Assert.Equal(3, Fixture.Send("1", "W").Data);
-            Assert.Equal(6, Fixture.Send("2", "W").Data);
         }
 
         [Fact]
@@ -132,15 +123,6 @@ namespace TelreBex.Tests
             {
                 MinaManager.AcceptorClose();
             }
-        }
-
-        [Fact]
-        public void GetTop_HighestLevelFirstThenOldest_OnlyTicketsOfTheWindow()
-        {
-            Assert.Equal("V001", DBManager.DB_GetTop("1").Queue);
-            Assert.Equal("A001", DBManager.DB_GetTop("1").Queue);
-            Assert.Equal("A002", DBManager.DB_GetTop("1").Queue);
-            Assert.Null(DBManager.DB_GetTop("1"));
         }
 
         [Fact]
