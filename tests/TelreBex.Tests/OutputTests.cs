@@ -19,6 +19,7 @@ namespace TelreBex.Tests
     public class OutputTests
     {
         private static readonly string ip = "127.0.0.1";
+        private static readonly string music = Path.Combine(FileHelper.AssemblyFolder, "Music");
 
         public OutputTests()
         {
@@ -32,11 +33,10 @@ namespace TelreBex.Tests
         /// </summary>
         private static List<string> TakeAnnouncements()
         {
-            string music = Path.Combine(FileHelper.AssemblyFolder, "Music") + Path.DirectorySeparatorChar;
             Queue queue = (Queue)typeof(PlayMusic).GetField("playerList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             lock (queue.SyncRoot)
             {
-                List<string> clips = queue.ToArray().Cast<List<VoiceModel>>().SelectMany(v => v).Select(v => v.Path.Substring(music.Length)).ToList();
+                List<string> clips = queue.ToArray().Cast<List<VoiceModel>>().SelectMany(v => v).Select(v => v.Path.Substring(music.Length + 1)).ToList();
                 queue.Clear();
                 return clips;
             }
@@ -166,7 +166,7 @@ namespace TelreBex.Tests
             PlayMusic.Play(true, "A12", "3", "3", 100, EDingType.Ding2, 2);
             List<string> cantonese = TakeAnnouncements();
             Assert.Equal(new[] { "ding/ding2.wav", "Yue/请.wav", "English/A.wav", "Yue/yue1.wav", "Yue/yue2.wav", "Yue/号到.wav", "Yue/yue3.wav" }, cantonese);
-            Assert.All(chinese.Concat(cantonese), clip => Assert.True(File.Exists(Path.Combine(FileHelper.AssemblyFolder, "Music", clip)), clip));
+            Assert.All(chinese.Concat(cantonese), clip => Assert.True(File.Exists(Path.Combine(music, clip)), clip));
         }
 
         [Fact]
