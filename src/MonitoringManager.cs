@@ -25,6 +25,17 @@ namespace TelreBex
         {
             grid = _grid;
             grid.AutoGenerateColumns = false;
+            // Binding makes new rows: each takes the colour kept in its model.
+            grid.DataBindingComplete += (sender, e) =>
+            {
+                foreach (DataGridViewRow row in grid.Rows)
+                {
+                    foreach (DataGridViewCell cell in row.Cells)
+                    {
+                        cell.Style.ForeColor = ((MonitoringModel)row.DataBoundItem).ForeColor;
+                    }
+                }
+            };
         }
         static object obj = new object();
         /// <summary>
@@ -43,11 +54,46 @@ namespace TelreBex
                     {
                         MonitoringModel mo = new MonitoringModel();
                         mo.CallAddress = callAddress;
-                        mo.Status = status;
+                        mo.Status = GetStatusText(status);
                         mo.WinNumber = winNumber;
                         mo.Ticket = ticket;
                         mo.Message = msg;
                         mo.RefreshTime = DateTime.Now.ToString();
+
+                        //设置颜色
+                        Color c = Color.Black;
+                        // Only N, S, E and L get a colour. Every other code, such as
+                        // T, P, F, B or Q, leaves the row black. N and L share green.
+                        switch (status)
+                        {
+                            case "N":
+                                {
+                                    //空闲未登录
+                                    c = Color.Green;
+                                    break;
+
+                                }
+                            case "S":
+                                {
+                                    //服务中
+                                    c = Color.Blue;
+                                    break;
+
+                                }
+                            case "E":
+                                {
+                                    //呼叫超时
+                                    c = Color.Red;
+                                    break;
+                                }
+                            case "L":
+                                {
+                                    c = Color.Green;
+                                    break;
+                                }
+
+                        }
+                        mo.ForeColor = c;
 
                         // The grid is bound to a List<MonitoringModel>. If any other source is
                         // bound, it is replaced with a new list holding only this entry.
@@ -66,8 +112,8 @@ namespace TelreBex
                         //浏览表格的行，更新数据
                         bool isFind = false;
                         // Rows are matched by CallAddress. When a row matches, its cells are
-                        // written directly, and the backing model object is left with its old
-                        // values.
+                        // written, which writes the bound model object too; its colour is kept
+                        // in the model as well.
                         for (int i = 0; i < grid.RowCount; i++)
                         {
                             try
@@ -86,47 +132,15 @@ namespace TelreBex
                                     isFind = true;
                                     // The cell shows the localized status text, not the code. An
                                     // unknown code shows an empty string.
-                                    grid["Status", i].Value = GetStatusText(mo.Status);
+                                    grid["Status", i].Value = mo.Status;
                                     grid["RefreshTime", i].Value = DateTime.Now.ToString();
                                     grid["Ticket", i].Value = mo.Ticket;
                                     grid["Message", i].Value = mo.Message;
                                     // A null winNumber throws here, after the earlier cells in the
                                     // row have already been updated.
                                     grid["WinNumber", i].Value = mo.WinNumber.ToString();
-                                    //设置颜色
-                                    Color c = Color.Black;
-                                    // Only N, S, E and L get a colour. Every other code, such as
-                                    // T, P, F, B or Q, leaves the row black. N and L share green.
-                                    switch (mo.Status)
-                                    {
-                                        case "N":
-                                            {
-                                                //空闲未登录
-                                                c = Color.Green;
-                                                break;
-
-                                            }
-                                        case "S":
-                                            {
-                                                //服务中
-                                                c = Color.Blue;
-                                                break;
-
-                                            }
-                                        case "E":
-                                            {
-                                                //呼叫超时
-                                                c = Color.Red;
-                                                break;
-                                            }
-                                        case "L":
-                                            {
-                                                c = Color.Green;
-                                                break;
-                                            }
-                                        
-                                    }
                                     // The colour is applied to every cell in the matched row.
+                                    ((MonitoringModel)grid.Rows[i].DataBoundItem).ForeColor = c;
                                     for (int j = 0; j < grid.ColumnCount; j++)
                                     {
                                         grid[j, i].Style.ForeColor = c;
@@ -253,6 +267,14 @@ namespace TelreBex
         /// 最后触发更新时间
         /// </summary>
         public string RefreshTime
+        {
+            get;
+            set;
+        }
+        /// <summary>
+        /// 状态颜色
+        /// </summary>
+        public Color ForeColor
         {
             get;
             set;

@@ -115,6 +115,7 @@ namespace TelreBex.Tests
 
             MonitoringManager.Update("7", "T", "1", "A001", "");
             Assert.True(Fixture.Until(() => { Application.DoEvents(); return grid.RowCount == 1; }));
+            Assert.Equal(LocalizationManager.Get("call"), grid["Status", 0].Value);
             foreach (var step in new[] { new { Code = "S", Text = "Processing", Colour = Color.Blue }, new { Code = "E", Text = "timeout", Colour = Color.Red }, new { Code = "N", Text = "idlenotlogin", Colour = Color.Green } })
             {
                 MonitoringManager.Update("7", step.Code, "1", "A001", step.Code);
@@ -124,8 +125,10 @@ namespace TelreBex.Tests
             }
             MonitoringManager.Update("10", "L", "2", "", "");
             Assert.True(Fixture.Until(() => { Application.DoEvents(); return grid.RowCount == 2; }));
-            // rows are sorted by address in ordinal order: "10" before "7"
-            Assert.Equal("1", grid["WinNumber", 1].Value);
+            // rows are sorted by address in ordinal order: "10" before "7"; both keep text and colour
+            Assert.Equal(new object[] { LocalizationManager.Get("idlelogin"), LocalizationManager.Get("idlenotlogin") }, new[] { grid["Status", 0].Value, grid["Status", 1].Value });
+            Assert.Equal(new object[] { "1", "N" }, new[] { grid["WinNumber", 1].Value, grid["Message", 1].Value });
+            Assert.Equal(new[] { Color.Green, Color.Green }, new[] { grid["Ticket", 0].Style.ForeColor, grid["Ticket", 1].Style.ForeColor });
         }
 
         [Fact]
