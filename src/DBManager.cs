@@ -199,7 +199,7 @@ namespace TelreBex
             if (GetAllUsers().Count > 0)
             {
                 List<queueuser> us = GetAllUsers().Where(t => t.Account == account).ToList();
-                return us[0];
+                return us.FirstOrDefault();
             }
             return null;
         }

@@ -517,7 +517,6 @@ namespace TelreBex
                         response.Success = false;
                         response.Msg = LocalizationManager.Get("AgainLogin");   //需重新登录
                         response.ResponseTime = DateTime.Now.ToString();
-                        response.Session = session;
 
                         SendLog(request.WinNumber, response);
                         return;
@@ -579,7 +578,7 @@ namespace TelreBex
                 NTrace.LogAppError(App.AppName, ex);
             }
             response.ResponseTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            response.Session = session;
+            if (!NeedLogin || session.Equals(request.Session)) response.Session = session;
 
             SendLog(request.WinNumber, response);
         }
@@ -1756,6 +1755,13 @@ namespace TelreBex
                 return;
             }
 
+            queueuser user = DBManager.GetUserByWin(win, cmdList[2], cmdList.Length > 3 ? cmdList[3] : null, NeedLogin);
+            if (user == null)
+            {
+                response.Msg = LocalizationManager.Get("Loginfailed");
+                return;
+            }
+
             ProcessObj procObj = new ProcessObj();
             procObj.State = NYCommon.CallState.Finish;
             procObj.WinNumber = winNumber;
@@ -1769,7 +1775,7 @@ namespace TelreBex
             VirtualProcHelper.Remove(procObj);
 
             account = cmdList[2];
-            procObj.User = DBManager.GetUserByAccount(account);
+            procObj.User = user;
             string msg = NYCommon.GetEvaluationMsg_Login(account, winNumber);
             SendToEvaluating(procObj, msg);
 

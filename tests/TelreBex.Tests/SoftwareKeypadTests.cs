@@ -84,7 +84,11 @@ namespace TelreBex.Tests
             ResponseModel refused = Fixture.Send("3", "T", "wrong");
             Assert.False(refused.Success);
             Assert.Equal(LocalizationManager.Get("AgainLogin"), refused.Msg);
-            string session = Fixture.Send("3", "Q,x,1003").Session;
+            Assert.Null(refused.Session);
+            ResponseModel badPassword = Fixture.Send("3", "Q,x,1003,bad");
+            Assert.False(badPassword.Success);
+            Assert.Null(badPassword.Session);
+            string session = Fixture.Send("3", "Q,x,1003,123").Session;
             Assert.Equal("B002", Fixture.Send("3", "T", session).Data);
         }
 
@@ -132,6 +136,7 @@ namespace TelreBex.Tests
             Assert.Equal("u1", DBManager.GetUserByWin(win, "1001", "123", true).UserID);
             Assert.Null(DBManager.GetUserByWin(win, "1001", "bad", true));
             Assert.Null(DBManager.GetUserByWin(win, "1002", "123", true));
+            Assert.Null(DBManager.GetUserByAccount("9999"));
         }
     }
 }
