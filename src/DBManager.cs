@@ -330,7 +330,7 @@ namespace TelreBex
             }
             Search_queuerecord args = new Search_queuerecord();
             args.Info.PageIndex = 0;
-            args.Info.PageSize = 1;
+            args.Info.PageSize = MaxRecord;
             args.TypeID = typeIds;
             args.Info.OrderBy = "queueLevel desc,id";
             args.IsCallFrom = args.IsCallTo = 0;

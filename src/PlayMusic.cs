@@ -43,7 +43,7 @@ namespace TelreBex
         private static List<string> listNameFile = new List<string>();
         #endregion
 
-        private static bool canUseMusic;
+        private static bool canUseMusic = true;
 
         public static bool CanUseMusic
         {
@@ -253,7 +253,7 @@ namespace TelreBex
         #region "路径部分"
 		
 		/// <summary>
-		/// CanUseMusic is only ever set to false, on any folder lookup that finds the folder
+		/// CanUseMusic starts true and is set to false on any folder lookup that finds the folder
 		/// missing. Nothing shown sets it back to true.
 		/// </summary>
 		private static string MusicFolder

@@ -153,7 +153,7 @@ namespace TelreBex
                                 Jtts.jTTS_SetParam(4, (uint)TTSVoiceInterval);
                                 Jtts.jTTS_SetParam(3, 9);
                                 Jtts.jTTS_Play(playerMusics[0], 0);
-                                playerMusics.RemoveAt(0);
+                                lock (playerMusics) playerMusics.RemoveAt(0);
 
                                 System.Threading.Thread.Sleep(1000 * 7);
                             }
@@ -200,6 +200,7 @@ namespace TelreBex
                 DBManager.ClearAllObjs();
 
                 PlayMusic.StopThread();
+                playerThread.Abort();
             }
             catch (Exception ex)
             {
@@ -311,7 +312,8 @@ namespace TelreBex
             {
                 lock (lckThread)
                 {
-                    tmpThreadRunning = false;
+                    // The software-keypad listener outlives this thread: StopThread closes it.
+                    if (!IsVirtualCall) tmpThreadRunning = false;
                 }
 
                 NTrace.LogAppMessage(App.AppName, "TelreBex v{0} stopped.", App.Ver);
@@ -1149,7 +1151,7 @@ namespace TelreBex
             bool ret = false;
             ProcessObj obj = PhysicalProcHelper.Find(address);
 
-            if (obj != null && (obj.State != NYCommon.CallState.Moving))
+            if (obj != null && obj.RecordHis != null && (obj.State != NYCommon.CallState.Moving))
             {
                 NYCommon.CallState oldStatus = obj.State;
                 obj.State = NYCommon.CallState.Moving; //防止“正在转移”的时候，叫号器迷路窗口又发转移命令过来
@@ -2513,7 +2515,7 @@ namespace TelreBex
                     {
                         if (IsTTS)
                         {
-                            playerMusics.Add(VoiceFormat.Trim().ToLower()
+                            lock (playerMusics) playerMusics.Add(VoiceFormat.Trim().ToLower()
                                     .Replace(Ticket, recordHis.Queue)
                                     .Replace(Window, win.WinNumber)
                                     .Replace("{winname}", win.WinName)
@@ -2673,7 +2675,7 @@ namespace TelreBex
                     {
                         if (IsTTS)
                         {
-                            playerMusics.Add(VoiceFormat.Trim().ToLower()
+                            lock (playerMusics) playerMusics.Add(VoiceFormat.Trim().ToLower()
                                 .Replace(Ticket, recordHis.Queue).Replace(Window, win.WinNumber).Replace("{winname}", win.WinName).Replace(Name, recordHis.CustomName));
                         }
                         else PlayMusic.Play(VoiceFormat, recordHis.Queue, win.WinNumber, getAlias(win.WinNumber, win.WinName), recordHis.CustomName, VoiceInterval, DingType, VoiceType);

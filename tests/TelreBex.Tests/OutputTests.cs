@@ -167,6 +167,7 @@ namespace TelreBex.Tests
             List<string> cantonese = TakeAnnouncements();
             Assert.Equal(new[] { "ding/ding2.wav", "Yue/请.wav", "English/A.wav", "Yue/yue1.wav", "Yue/yue2.wav", "Yue/号到.wav", "Yue/yue3.wav" }, cantonese);
             Assert.All(chinese.Concat(cantonese), clip => Assert.True(File.Exists(Path.Combine(music, clip)), clip));
+            Assert.True(PlayMusic.CanUseMusic);
         }
 
         [Fact]

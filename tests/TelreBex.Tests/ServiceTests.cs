@@ -52,6 +52,12 @@ namespace TelreBex.Tests
                 SvcManager.StopThread();
                 Assert.False(KeypadAnswers());
             }
+            // with no hardware keypads the worker ends once the listener is up
+            Fixture.Reset("physicalCall=false");
+            SvcManager.StartThread();
+            Assert.True(Fixture.Until(KeypadAnswers, 10000));
+            SvcManager.StopThread();
+            Assert.False(KeypadAnswers());
         }
 
         [Fact]

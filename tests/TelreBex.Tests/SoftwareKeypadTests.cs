@@ -72,6 +72,18 @@ namespace TelreBex.Tests
         }
 
         [Fact]
+        public void TryGetTop_SkipsTheTopTicketOfAnotherWindow()
+        {
+            using (AppEngineWCF ae = new AppEngineWCF())
+            {
+                queuerecord v001 = ae.Searchqueuerecord(new Search_queuerecord { Queue = "V001" }).Objs[0];
+                v001.WinNumber = "2";
+                ae.UpdatequeuerecordByID(v001);
+            }
+            Assert.Equal("A001", DBManager.DB_TryGetTop("1", DBManager.GetServerTypeByWin("w1")).Queue);
+        }
+
+        [Fact]
         public void Wait_CountsTheTicketsOfTheWindow()
         {
             Assert.Equal(3, Fixture.Send("1", "W").Data);
