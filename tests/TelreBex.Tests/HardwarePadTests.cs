@@ -6,7 +6,7 @@ namespace TelreBex.Tests
     using Xunit;
 
     /// <summary>
-    /// Jobs 15-26: wireless keypads, through SvcManager's scan and the station stand-in.
+    /// Wireless keypads, through SvcManager's scan and the station stand-in.
     /// </summary>
     public class HardwarePadTests
     {

@@ -13,7 +13,7 @@ namespace TelreBex.Tests
     using Xunit;
 
     /// <summary>
-    /// Jobs 26-37: what a call sends to screens, evaluators and the voice, the HTTP API, and the
+    /// What a call sends to screens, evaluators and the voice, the HTTP API, and the
     /// helpers behind them.
     /// </summary>
     public class OutputTests

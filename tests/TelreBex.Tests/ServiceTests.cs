@@ -12,7 +12,7 @@ namespace TelreBex.Tests
     using Xunit;
 
     /// <summary>
-    /// Jobs 1-4: start and stop, the config, the language and the monitoring grid.
+    /// Start and stop, the config, the language and the monitoring grid.
     /// </summary>
     public class ServiceTests
     {

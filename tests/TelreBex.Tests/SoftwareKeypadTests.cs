@@ -10,7 +10,7 @@ namespace TelreBex.Tests
     using Xunit;
 
     /// <summary>
-    /// Jobs 5-14: software keypads, through SvcManager.VirtualCall and over UDP.
+    /// Software keypads, through SvcManager.VirtualCall and over UDP.
     /// </summary>
     public class SoftwareKeypadTests
     {
