@@ -57,7 +57,7 @@ namespace TelreBex
             List<PlayerModel> controls = new List<PlayerModel>();
             // Fetches every player from the platform and filters locally, so each call costs one
             // full list request. A null list from the platform throws.
-            var query = from p in GetAllPlayers().Cast<PlayerModel>()
+            var query = from p in GetAllPlayers()
                         where devIDs.Contains(p.DeviceId)
                         select p;
             if (query.Count() > 0)

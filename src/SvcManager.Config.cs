@@ -138,7 +138,7 @@ namespace TelreBex
             }
             if (cfgs.Count == 0)
             {
-                throw new ExSys(LocalizationManager.Get("systemadministrator"), new object[] { });
+                throw new ExSys(LocalizationManager.Get("systemadministrator"));
             }
 
             foreach (queueconfig cfg in cfgs)
@@ -216,7 +216,7 @@ namespace TelreBex
                             ScreenType = NYCommon.ScreenType.LED_YangBang_BX6Q1;
                             break;
                         default:
-                            throw new ExSys(LocalizationManager.Get("systemadministrator"), new object[] { });
+                            throw new ExSys(LocalizationManager.Get("systemadministrator"));
                     }
                 }
                 else if (cfg.SysName == "screenTypeData")

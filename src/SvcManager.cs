@@ -270,7 +270,7 @@ namespace TelreBex
                 {
                     if (IsVirtualCall)
                     {
-                        NTrace.LogAppMessage(App.AppName, LocalizationManager.Get("SoftwareStart"), new object[] { });
+                        NTrace.LogAppMessage(App.AppName, LocalizationManager.Get("SoftwareStart"));
                         Dowork_VirtualCall();
                     }
                 }
@@ -281,7 +281,7 @@ namespace TelreBex
 
                 if (IsPhysicalCall)
                 {
-                    NTrace.LogAppMessage(App.AppName, LocalizationManager.Get("HardwareStart"), new object[] { });
+                    NTrace.LogAppMessage(App.AppName, LocalizationManager.Get("HardwareStart"));
 
                     while (true)
                     {
@@ -898,9 +898,9 @@ namespace TelreBex
             {
                 MonitoringManager.Update(address.ToString(), cmdList[0], win.WinNumber, queue,
                     string.Format(LocalizationManager.Get("exceedsthelimit") + "[{0}]" + LocalizationManager.Get("timeupto") + "[{1}]" + LocalizationManager.Get("times"),
-                    (int)(recordHis.N1 + 1), s.AllowCallCount));
+                    recordHis.N1 + 1, s.AllowCallCount));
                 Log(address.ToString(), "[ReCall]: address {0} " + LocalizationManager.Get("exceedsthelimit") + "[{1}]" + LocalizationManager.Get("timeupto") + "[{2}]" + LocalizationManager.Get("times"),
-                    new object[] { address, (int)(recordHis.N1 + 1), s.AllowCallCount });
+                    new object[] { address, recordHis.N1 + 1, s.AllowCallCount });
                 setRecall(address);
                 return;
             }
@@ -1334,14 +1334,14 @@ namespace TelreBex
             queuerecordhis h = DBManager.DB_Move2His(record, procObj.User);
             if (!ValidQueueRecordHis(winNumber, cmdList[0], win.WinNumber, record.Queue, h, "Call"))
             {
-                response.Msg = string.Format(LocalizationManager.Get("callrecordexist"));
+                response.Msg = LocalizationManager.Get("callrecordexist");
                 return;
             }
 
             queueservertype s = DBManager.GetServerTypeByTypeID(record.TypeID);
             if (!ValidQueueServer(winNumber, cmdList[0], win.WinNumber, record.Queue, h.TypeID, s, "Call"))
             {
-                response.Msg = string.Format(LocalizationManager.Get("Businessdoesnotexist"));
+                response.Msg = LocalizationManager.Get("Businessdoesnotexist");
                 return;
             }
 
@@ -1421,14 +1421,14 @@ namespace TelreBex
             }
             if (!ValidQueueRecordHis(winNumber, cmdList[0], win.WinNumber, queue, recordHis, "ReCall"))
             {
-                response.Msg = string.Format(LocalizationManager.Get("callrecordexist"));
+                response.Msg = LocalizationManager.Get("callrecordexist");
                 return;
             }
 
             queueservertype s = DBManager.GetServerTypeByTypeID(recordHis.TypeID);
             if (!ValidQueueServer(winNumber, cmdList[0], win.WinNumber, queue, recordHis.TypeID, s, "ReCall"))
             {
-                response.Msg = string.Format(LocalizationManager.Get("Businessdoesnotexist"));
+                response.Msg = LocalizationManager.Get("Businessdoesnotexist");
                 return;
             }
 
@@ -1436,11 +1436,11 @@ namespace TelreBex
             {
                 MonitoringManager.Update(winNumber, cmdList[0], win.WinNumber, queue,
                     string.Format(LocalizationManager.Get("exceedsthelimit") + "[{0}]" + LocalizationManager.Get("timeupto") + "[{1}]" + LocalizationManager.Get("times"),
-                    (int)(recordHis.N1 + 1), s.AllowCallCount));
+                    recordHis.N1 + 1, s.AllowCallCount));
                 Log(winNumber, "[ReCall]: address {0}" + LocalizationManager.Get("exceedsthelimit") + "[{1}]" + LocalizationManager.Get("timeupto") + "[{2}]" + LocalizationManager.Get("times"),
-                    new object[] { winNumber, (int)(recordHis.N1 + 1), s.AllowCallCount });
+                    new object[] { winNumber, recordHis.N1 + 1, s.AllowCallCount });
                 response.Msg = string.Format(LocalizationManager.Get("exceedsthelimit") + "[{0}]" + LocalizationManager.Get("timeupto") + "[{1}]" + LocalizationManager.Get("times"),
-                    (int)(recordHis.N1 + 1), s.AllowCallCount);
+                    recordHis.N1 + 1, s.AllowCallCount);
                 return;
             }
 
@@ -1934,15 +1934,15 @@ namespace TelreBex
 
                     #region 初始化显示屏参数
 
-                    Log("0", "[YangBang]: AddScreen " + LEDEngine.LED_Yangbang.GetErrorMessage(ret), new object[] { });
+                    Log("0", "[YangBang]: AddScreen " + LEDEngine.LED_Yangbang.GetErrorMessage(ret));
 
                     ret = LEDEngine.LED_Yangbang.SendScreenInfo(screen_ID, 0xa2ff, 0);
                     ret = LEDEngine.LED_Yangbang.AddScreenProgram(screen_ID, 0, 0, 65535, 11, 26, 2011, 11, 26, 1, 1, 1, 1, 1, 1, 1, 0, 0, 23, 59);
-                    Log("0", "[YangBang]: AddScreenProgram " + LEDEngine.LED_Yangbang.GetErrorMessage(ret), new object[] { });
+                    Log("0", "[YangBang]: AddScreenProgram " + LEDEngine.LED_Yangbang.GetErrorMessage(ret));
 
                     string firstStr = GetLedFirstLine(typeModel, queue, winNumber.ToString(), winName, name);
                     ret = LEDEngine.LED_Yangbang.AddScreenProgramBmpTextArea(screen_ID, 0, 0, 0, 248, 32);
-                    Log("0", "[YangBang]: AddScreenProgramBmpTextArea " + LEDEngine.LED_Yangbang.GetErrorMessage(ret), new object[] { });
+                    Log("0", "[YangBang]: AddScreenProgramBmpTextArea " + LEDEngine.LED_Yangbang.GetErrorMessage(ret));
                     ret = LEDEngine.LED_Yangbang.AddScreenProgramAreaBmpTextText(screen_ID, 0, area_index, firstStr, 1, 1, "宋体", 19, 0, 255, 2, 1, 0);
 
                     string secondStr = GetLedSecondLine(typeModel, queue, winNumber.ToString(), winName, name);
@@ -1950,9 +1950,9 @@ namespace TelreBex
                     ret = LEDEngine.LED_Yangbang.AddScreenProgramAreaBmpTextText(screen_ID, 0, area_index + 1, secondStr, 1, 1, "宋体", 19, 0, 255, 2, 1, 0);
                     ret = LEDEngine.LED_Yangbang.SendScreenInfo(screen_ID, 0xa1f0, 0);
 
-                    Log("0", "[YangBang]: SEND_CMD " + LEDEngine.LED_Yangbang.GetErrorMessage(ret), new object[] { });
+                    Log("0", "[YangBang]: SEND_CMD " + LEDEngine.LED_Yangbang.GetErrorMessage(ret));
                     ret = LEDEngine.LED_Yangbang.DeleteScreen(screen_ID);
-                    Log("0", "[YangBang]: Text " + LEDEngine.LED_Yangbang.GetErrorMessage(ret), new object[] { });
+                    Log("0", "[YangBang]: Text " + LEDEngine.LED_Yangbang.GetErrorMessage(ret));
 
                     #endregion
                 }

@@ -106,9 +106,9 @@ namespace TelreBex
         /// </summary>
         public override bool ny_ClearCallerHistoryRecord(int address)
         {
-            // The (int)(byte) cast trims the address to 0 to 255 before widening it back, matching
+            // The byte cast trims the address to 0 to 255 before it widens back to int, matching
             // the byte addresses of the other calls.
-            return zxAPI.CallPadClearHistoryRecord((int)(byte)address);
+            return zxAPI.CallPadClearHistoryRecord((byte)address);
         }
 
         public override bool ny_CallReponse(int address, string cmd)
