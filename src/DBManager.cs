@@ -334,7 +334,7 @@ namespace TelreBex
             args.TypeID = typeIds;
             args.Info.OrderBy = "queueLevel desc,id";
             args.IsCallFrom = args.IsCallTo = 0;
-            SearchModel<queuerecord> result = new SearchModel<queuerecord>();
+            SearchModel<queuerecord> result;
             lock (lockGetTop)
             {
                 using (AppEngineWCF ae = App.NewAE)
@@ -362,7 +362,7 @@ namespace TelreBex
             args.Info.PageSize = 1;
             args.Queue = queue;
             args.Info.OrderBy = "CreateTime ASC";
-            SearchModel<queuerecord> result = new SearchModel<queuerecord>();
+            SearchModel<queuerecord> result;
             using (AppEngineWCF ae = App.NewAE)
             {
                 result = ae.Searchqueuerecord(args);
@@ -393,8 +393,7 @@ namespace TelreBex
             }
             using (AppEngineWCF ae = App.NewAE)
             {
-                queueservertype type = ae.GetqueueservertypeByTypeID(typeID);
-                return type;
+                return ae.GetqueueservertypeByTypeID(typeID);
             }
         }
 
@@ -415,7 +414,7 @@ namespace TelreBex
             args.Info.PageSize = MaxRecord;
             args.TypeID = typeID;
             args.Info.OrderBy = "CreateTime ASC";
-            SearchModel<queuerecord> result = new SearchModel<queuerecord>();
+            SearchModel<queuerecord> result;
             using (AppEngineWCF ae = App.NewAE)
             {
                 result = ae.Searchqueuerecord(args);

@@ -89,18 +89,15 @@ namespace TelreBex
         /// </summary>
         private static T Request<T>(string @class, string method, params object[] arguments)
         {
-            string Result = "";
             string a1 = JsonHelper.SerializeObject(arguments, false);
             a1 = HttpUtility.UrlEncode(a1);
             StringBuilder postParams = new StringBuilder();
-            postParams.Append(string.Empty);
             postParams.Append("responderID=common");
             postParams.AppendFormat("&class={0}", @class);
             postParams.AppendFormat("&method={0}", method);
             postParams.AppendFormat("&arguments={0}", a1);
             HttpClient http = new HttpClient();
-            Result = http.Post(WebMainPage, postParams.ToString());
-            return JsonHelper.DeserializeObject<T>(Result);
+            return JsonHelper.DeserializeObject<T>(http.Post(WebMainPage, postParams.ToString()));
 
         }
 
@@ -109,7 +106,6 @@ namespace TelreBex
             string a1 = JsonHelper.SerializeObject(argurments, false);
             a1 = HttpUtility.UrlEncode(a1);
             StringBuilder postParams = new StringBuilder();
-            postParams.Append(string.Empty);
             postParams.Append("responderID=common");
             postParams.AppendFormat("&class={0}", @class);
             postParams.AppendFormat("&method={0}", method);

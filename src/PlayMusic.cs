@@ -159,8 +159,7 @@ namespace TelreBex
                     else
                     emt = EMusicType.Chinese ;
 
-                    List<VoiceModel> vss = new List<VoiceModel>();
-                    vss = GetPlayItems(emt, voiceString, dingtype, interval);
+                    List<VoiceModel> vss = GetPlayItems(emt, voiceString, dingtype, interval);
                     playerList.Enqueue(vss);
                 }
             }

@@ -131,7 +131,7 @@ namespace TelreBex
             DingType = EDingType.None;
             VoiceFormat = "请{ticket}号到{window}号窗口";
 
-            List<queueconfig> cfgs = new List<queueconfig>();
+            List<queueconfig> cfgs;
             using (AppEngineWCF ae = App.NewAE)
             {
                 cfgs = ae.GetqueueconfigsByFlag("Global");

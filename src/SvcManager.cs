@@ -224,7 +224,7 @@ namespace TelreBex
                         bInitialed = true;
                     }
 
-                    Jtts.JTTS_CONFIG jcg = new Jtts.JTTS_CONFIG();
+                    Jtts.JTTS_CONFIG jcg;
                     ret = Jtts.jTTS_Get(out jcg);
                     jcg.nCodePage = (ushort)Encoding.Default.CodePage;
                     Jtts.jTTS_Set(ref jcg);
@@ -2373,13 +2373,11 @@ namespace TelreBex
         public static string GetLedFirstLine(ScreenTypeModel mode, string ticket, string win,
             string winName, string name)
         {
-            string first = string.Format("{0}", mode.First
+            return mode.First
                 .Replace(Ticket, ticket)
                 .Replace(Window, win)
                 .Replace(WindowName, winName)
-                .Replace(Name, name)
-                );
-            return first;
+                .Replace(Name, name);
         }
 
         /// <summary>
@@ -2394,13 +2392,11 @@ namespace TelreBex
         public static string GetLedSecondLine(ScreenTypeModel mode, string ticket, string win,
             string winName, string name)
         {
-            string second = string.Format("{0}", mode.Second
+            return mode.Second
                 .Replace(Ticket, ticket)
                 .Replace(Window, win)
                 .Replace(WindowName, winName)
-                .Replace(Name, name)
-                );
-            return second;
+                .Replace(Name, name);
         }
 
         private static void Log(string address, string msg, params object[] objs)

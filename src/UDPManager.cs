@@ -101,10 +101,9 @@ namespace TelreBex
             // Directed messages are GBK-encoded and sent without the S...E frame used for
             // broadcasts.
             byte[] bytes = System.Text.Encoding.GetEncoding("gbk").GetBytes(msg);
-            EndPoint localIpPoint = null;
             // IPAddress.Parse throws on a string that is not an address. It sits outside the try,
             // so the exception reaches the caller.
-            localIpPoint = new IPEndPoint(IPAddress.Parse(IP), port);
+            EndPoint localIpPoint = new IPEndPoint(IPAddress.Parse(IP), port);
             while (true)
             {
                 if (time2Sleep <= 0)
@@ -156,8 +155,7 @@ namespace TelreBex
             // Only one attempt is made here. The text is GB2312-encoded, the port is used as given
             // with 0 not replaced, and any failure is logged and swallowed.
             byte[] bytes = System.Text.Encoding.GetEncoding("gb2312").GetBytes(msg);
-            EndPoint localIpPoint = null;
-            localIpPoint = new IPEndPoint(IPAddress.Parse(IP), port);
+            EndPoint localIpPoint = new IPEndPoint(IPAddress.Parse(IP), port);
             try
             {
                 using (Socket socketSend = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))

@@ -76,8 +76,7 @@ namespace TelreBex
             int tov = 0;
             int totype = 0;
             int pjresult = 0;
-            string r = "";
-            r = zxAPI.GetResponseCommand(&add, &tov, &totype,&pjresult);
+            string r = zxAPI.GetResponseCommand(&add, &tov, &totype,&pjresult);
             address = add;
             toV = tov;
             toType = totype;
